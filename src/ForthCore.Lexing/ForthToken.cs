@@ -1,0 +1,9 @@
+namespace ForthCore.Lexing
+{
+    public enum ForthTokenKind
+    {
+        Number,
+        Word,
+        End
+    }
+}
