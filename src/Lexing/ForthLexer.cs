@@ -7,6 +7,13 @@ public readonly record struct ForthToken(
 
 public sealed class ForthLexException : Exception
 {
+    public ForthLexException(string message, int line, int column)
+        : base(message)
+    {
+        Line = line;
+        Column = column;
+    }
+
     public int Line { get; }
     public int Column { get; }
 }

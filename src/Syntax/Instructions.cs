@@ -3,6 +3,12 @@ using System.Collections.Generic;
 
 namespace ForthCore.Syntax;
 
+public abstract record ForthInstruction(int Line, int Column);
+
+public sealed record PushInstruction(
+        long Value, int Line, int Column)
+    : ForthInstruction(Line, Column);
+
 public sealed record OperationInstruction(
         string Name, int Line, int Column)
     : ForthInstruction(Line, Column);
@@ -23,6 +29,13 @@ public sealed record UntilInstruction(
 
 public sealed class ForthSyntaxException : Exception
 {
+    public ForthSyntaxException(string message, int line, int column)
+        : base(message)
+    {
+        Line = line;
+        Column = column;
+    }
+
     public int Line { get; }
     public int Column { get; }
 }

@@ -46,6 +46,8 @@ public sealed class CEmitter
         s.AppendLine("static int64_t fs[4096]; static size_t fp;");
         s.AppendLine("static void forth_push(int64_t v){if(fp>=4096){fputs(\"Forth stack overflow\\n\",stderr);exit(1);}fs[fp++]=v;}");
         s.AppendLine("static int64_t forth_pop(int line){if(fp==0){fprintf(stderr,\"Forth stack underflow at line %d\\n\",line);exit(1);}return fs[--fp];}");
+        s.AppendLine("static void rb_console_write_number(double v){printf(\"%.0f \",v);}");
+        s.AppendLine("static void rb_console_newline(void){putchar('\\n');}");
         WordItem[] emittedWords = allWords.Values.Where(word => reachableWords.Contains(word.Name)).ToArray();
         foreach (WordItem w in emittedWords)
         {
@@ -197,6 +199,7 @@ public sealed class CEmitter
                 return;
             // DUP duplicates the top item and consumes no caller item.
             case OperationInstruction op when op.Name == "DUP":
+                Require(depth, 1, op.Line, op.Column, op.Name);
                 depth++;
                 return;
             case OperationInstruction op when op.Name == "DROP":
