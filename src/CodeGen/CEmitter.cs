@@ -46,8 +46,8 @@ public sealed class CEmitter
         s.AppendLine("static int64_t fs[4096]; static size_t fp;");
         s.AppendLine("static void forth_push(int64_t v){if(fp>=4096){fputs(\"Forth stack overflow\\n\",stderr);exit(1);}fs[fp++]=v;}");
         s.AppendLine("static int64_t forth_pop(int line){if(fp==0){fprintf(stderr,\"Forth stack underflow at line %d\\n\",line);exit(1);}return fs[--fp];}");
-        s.AppendLine("static void rb_console_write_number(double v){printf(\"%.0f \",v);}");
-        s.AppendLine("static void rb_console_newline(void){putchar('\\n');}");
+        s.AppendLine("static void forth_write_number(double v){printf(\"%.0f \",v);}");
+        s.AppendLine("static void forth_newline(void){putchar('\\n');}");
         WordItem[] emittedWords = allWords.Values.Where(word => reachableWords.Contains(word.Name)).ToArray();
         foreach (WordItem w in emittedWords)
         {
@@ -116,12 +116,12 @@ public sealed class CEmitter
             case PrintInstruction print:
                 if (print.NewLine)
                 {
-                    s.AppendLine("rb_console_newline();");
+                    s.AppendLine("forth_newline();");
                 }
                 else
                 {
                     Require(depth, 1, print.Line, print.Column, ".");
-                    s.AppendLine($"rb_console_write_number((double)forth_pop({print.Line}));");
+                    s.AppendLine($"forth_write_number((double)forth_pop({print.Line}));");
                     depth--;
                 }
                 return;
