@@ -26,7 +26,7 @@ public sealed class Parser
                 var nameTok = Take();  // NAME
                 if (nameTok.Kind != ForthTokenKind.Word)
                     throw new ForthSyntaxException(
-                        $"CONSTANT name must be a word",
+                        "CONSTANT name must be a word",
                         nameTok.Line, nameTok.Column);
                 items.Add(new ConstantItem(
                     nameTok.Text,
@@ -96,18 +96,18 @@ public sealed class Parser
         var then = new List<ForthInstruction>();
         while (Peek().Text != "ELSE" && Peek().Text != "THEN" && Peek().Kind != ForthTokenKind.End)
             then.AddRange(ParseOne());
-        var es = new List<ForthInstruction>();
+        var elsePart = new List<ForthInstruction>();
         if (Peek().Text == "ELSE")
         {
             Take();
             while (Peek().Text != "THEN" && Peek().Kind != ForthTokenKind.End)
-                es.AddRange(ParseOne());
+                elsePart.AddRange(ParseOne());
         }
         if (Peek().Text != "THEN")
             throw new ForthSyntaxException("IF has no THEN",
                 ifTok.Line, ifTok.Column);
         Take();
-        return new IfInstruction(then, es, ifTok.Line, ifTok.Column);
+        return new IfInstruction(then, elsePart, ifTok.Line, ifTok.Column);
     }
 
     private UntilInstruction ParseUntil(ForthToken begin)
